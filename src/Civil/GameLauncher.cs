@@ -97,7 +97,7 @@ namespace Civil
 
 		        // step 9: Load lua script assets.
 		        case LauncherStep.LoadLuaScripts:
-		            _finishedCurStep = true;
+		            LoadLuaScriptsAssets();
 		            break;
 
 		        case LauncherStep.UpdateMustUpdateAssets:
@@ -144,6 +144,11 @@ namespace Civil
                 {
                     _abUpdater = gameObject.AddComponent<AssetbundleUpdater>();
                     _abUpdater.FirstUpdateCtrl = _firstUpdateCtrl;
+                }
+                else if (_curStep == LauncherStep.LoadLuaScripts)
+                {
+                    _luaScriptLoader = gameObject.AddComponent<LuaScriptLoader>();
+                    _luaScriptLoader.ABUpdater = _abUpdater;
                 }
                 else if (_curStep == LauncherStep.UpdateMustUpdateAssets)
                 {
