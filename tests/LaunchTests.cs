@@ -25,7 +25,7 @@ public class LaunchTests
         Assert.Null(GameObject.Find("GameLauncher"));
         GameObject entry = GameObject.Find(LauncherConst.GameMainEntryName);
         Assert.Contains(Host.PalMainLoopTypes(), type => entry.GetComponent(type) != null);
-        Assert.Equal("0.5.0.1", LauncherConst.GameVersionNo);
+        Assert.Contains("GameVersion$0.5.0.1", File.ReadAllText(Host.Local + "FirstDownloadConfig.txt"));
     }
 
     [Fact]

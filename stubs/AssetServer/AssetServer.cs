@@ -37,7 +37,7 @@ public class AssetServer
             {
                 string path = Path.GetFullPath(Path.Combine(_root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/')));
                 bool found = path.StartsWith(_root, StringComparison.Ordinal) && File.Exists(path);
-                Console.WriteLine(" AssetServer: GET " + context.Request.Url + " " + (found ? 200 : 404));
+                Console.WriteLine(" AssetServer: GET " + context.Request.RawUrl + " " + (found ? 200 : 404));
                 if (found)
                 {
                     byte[] data = File.ReadAllBytes(path);
