@@ -66,15 +66,16 @@ public class LaunchTests
         File.WriteAllText(Host.Content + "UI/login.assetbundle", "new login panel");
         GameObject launcher = Host.NewLauncher();
         float reported = -1f;
-        Host.RunUntil(() =>
+        string log = Host.CaptureLog(() => Host.RunUntil(() =>
         {
             AssetbundleUpdater updater = launcher.GetComponent<AssetbundleUpdater>();
             float ratio;
             reported = (updater != null && updater.AssetbundleUpdateRatio(out ratio)) ? ratio : reported;
             return Engine.QuitRequested;
-        });
+        }));
 
         Assert.Equal(0f, reported);
+        Assert.DoesNotContain("Nothing need update", log);
         Assert.Equal(versions, File.ReadAllText(Host.Local + "version.assetbundle"));
         Assert.Equal(new[] { "kept", "kept", "new login panel", "kept" }, Bundles.Select(b => File.ReadAllText(Host.Local + b + ".assetbundle")));
     }

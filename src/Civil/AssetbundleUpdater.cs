@@ -373,7 +373,7 @@ namespace Civil
 					}
 				}
 			}
-			if(_totalUpdateABCount <= 1)
+			if(_totalUpdateABCount <= 0)
 			{
 				Debug.Log("UpdateData: Nothing need update, every assetbundles are the latest.");
 			}
