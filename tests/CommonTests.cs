@@ -35,6 +35,8 @@ public class CommonTests
         VersionControlElement md5 = VersionControlElement.CreateMD5Element("ab12$Assets/UI/login.png$9e107d9d372bb6826bd81d3542a419d6");
         Assert.Equal("ab12$Assets/UI/login.png$9e107d9d372bb6826bd81d3542a419d6", md5.MD5Content);
         Assert.Null(VersionControlElement.CreateVersionControlElement(""));
+        Assert.Null(VersionControlElement.CreateVersionControlElement("Lua_main$Lua/main$201612150900"));
+        Assert.Null(VersionControlElement.CreateMD5Element("ab12$Assets/UI/login.png"));
         Assert.Null(new VersionControlElement().VersionContent);
     }
 

@@ -112,7 +112,7 @@ namespace Civil
 			
 			string[] sArray = content.Split(new string[]{ConnectorChar}, StringSplitOptions.None);
 			VersionControlElement item = null;
-			if (sArray != null && sArray.Length > 1)
+			if (sArray != null && sArray.Length > 2)
 			{
 				item = new VersionControlElement();
 				item.GUID = sArray[0];
@@ -132,7 +132,7 @@ namespace Civil
 
             string[] sArray = content.Split(new string[]{ConnectorChar}, StringSplitOptions.None);
             VersionControlElement item = null;
-            if (sArray != null && sArray.Length > 1)
+            if (sArray != null && sArray.Length > 4)
             {
                 item = new VersionControlElement();
                 item.GUID = sArray[0];
