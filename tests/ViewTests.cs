@@ -44,6 +44,8 @@ public class ViewTests
         Engine.RunFrame(1f / 30f);
         Assert.Equal("25.6%", label("ProgressBar/ProgressRatio"));
         Assert.False(ctrl.LoadingShowFinished());
+        ctrl.SetUpdateProgressRatio(0.9995f);
+        Engine.RunFrame(1f / 30f);
         ctrl.SetUpdateProgressRatio(1f);
         Engine.RunFrame(1f / 30f);
         Assert.Equal("100.0%", label("ProgressBar/ProgressRatio"));

@@ -77,7 +77,8 @@ namespace Civil
         // Update is called once per frame
         void Update() 
         {
-            if (Mathf.Abs(_targetProgressRatio - _curProgressRatio) > _progressStep)
+            if (Mathf.Abs(_targetProgressRatio - _curProgressRatio) > _progressStep
+                || (_targetProgressRatio >= 1.0f && _curProgressRatio < 1.0f))
             {
                 _curProgressRatio = _targetProgressRatio;
                 _progress.value = _curProgressRatio;
