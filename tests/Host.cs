@@ -68,7 +68,6 @@ internal static class Host
     public static GameObject NewLauncher()
     {
         Engine.Restart();
-        LuaScriptLoader.LuaAssetBundle.Clear();
         GameObject go = new GameObject("GameLauncher");
         go.AddComponent<GameLauncher>();
         return go;

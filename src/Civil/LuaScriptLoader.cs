@@ -79,6 +79,7 @@ namespace Civil
             {
                 _luaAB = new Dictionary<string, VersionControlElement>();
             }
+            _luaAB.Clear(); // start afresh: a loader that ran before in this session left its list here.
 
             if (_latestABCache == null)
             {
@@ -124,7 +125,8 @@ namespace Civil
             string path = CrossPlatformAttribute.BUNDLE_REAL_PATH(false) + localPath + LauncherConst.AssetbundlePostfix;
             if (!File.Exists(path))
             {
-                yield return null;
+                _isFinished = true; // nothing downloaded yet, so no lua assetbundle to list.
+                yield break;
             }
             string url = CrossPlatformAttribute.BUNDLE_FILE_URL(false) + localPath + LauncherConst.AssetbundlePostfix;
 
