@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using Civil;
 using UnityEngine;
 using Xunit;
@@ -69,6 +71,19 @@ public class UpdateTests
         Host.Decide();
         Click(GameObject.Find("ConfirmWindow"), "CancelBtn");
         Assert.True(Engine.QuitRequested);
+
+        // an error other than 403 or 404 is tried again a few times, then fails the same way.
+        IWebProxy proxy = HttpClient.DefaultProxy;
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1"); // nothing answers there
+        try
+        {
+            Assert.False(Host.Decide().NeedUpdateGameAB);
+        }
+        finally
+        {
+            HttpClient.DefaultProxy = proxy;
+        }
+        Assert.NotNull(GameObject.Find("ConfirmWindow"));
     }
 
     private static void Click(GameObject window, string button)

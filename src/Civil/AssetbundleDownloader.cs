@@ -211,7 +211,8 @@ namespace Civil
 					if(null != _abWWW.error)
 					{
 						string errStr = _abWWW.error;
-						if(errStr.Contains("403") || errStr.Contains("404") || errStr.Contains("FileNotFoundException"))
+						_tryRedownloadTime -= 1;
+						if(errStr.Contains("403") || errStr.Contains("404") || errStr.Contains("FileNotFoundException") || _tryRedownloadTime < 0)
 						{
 							Debug.LogError(string.Format(" download {0} assetbundle with error {1}.", url, errStr));
 							_currState = DownloadState.Failed;
@@ -289,6 +290,7 @@ namespace Civil
 						_abContent = abText.text;
 						Debug.Log(" is TextAsset: " + _abContent);
 					}
+					_abWWW.assetBundle.Unload(true);
 					string filePath = CrossPlatformAttribute.BUNDLE_REAL_PATH(false) 
 						+ _abName + LauncherConst.TxtFilePostfix;
 					if(!IsUnderBundleRoot(filePath))
@@ -312,6 +314,7 @@ namespace Civil
 						_abContent = abText.text;
 						Debug.Log(" is TextAsset: " + abText.text);
 					}
+					_abWWW.assetBundle.Unload(true);
 				}
 				else if(_saveMode == ABSaveMode.InMemory)
 				{
@@ -413,8 +416,8 @@ namespace Civil
 					{
 						_abContent = (ab.mainAsset as TextAsset).text;
 						Debug.Log(" is TextAsset: " + _abContent);
+						ab.Unload(true);
 					}
-					ab.Unload(true);
 					ab = null;
 				}
 				
