@@ -81,6 +81,27 @@ public class LaunchTests
     }
 
     [Fact]
+    public void FailedDownloadsAreTriedAgainOnTheNextStart()
+    {
+        Host.Start();
+        string versions = File.ReadAllText(Host.Content + "version.assetbundle");
+        string login = File.ReadAllText(Host.Content + "UI/login.assetbundle");
+        File.Delete(Host.Content + "version.assetbundle");
+        File.Delete(Host.Content + "UI/login.assetbundle");
+        Host.Launch();
+
+        File.WriteAllText(Host.Content + "version.assetbundle", versions);
+        Host.Launch();
+        Assert.Equal(File.ReadAllText(Host.Content + "Lua/main.assetbundle"), File.ReadAllText(Host.Local + "Lua/main.assetbundle"));
+        Assert.False(File.Exists(Host.Local + "version.assetbundle"));
+
+        File.WriteAllText(Host.Content + "UI/login.assetbundle", login);
+        Host.Launch();
+        Assert.Equal(login, File.ReadAllText(Host.Local + "UI/login.assetbundle"));
+        Assert.Equal(versions, File.ReadAllText(Host.Local + "version.assetbundle"));
+    }
+
+    [Fact]
     public void LuaBundlesComeFromTheUpdaterOrTheSavedVersionFile()
     {
         Host.Start();

@@ -16,6 +16,7 @@ public class UpdateTests
         FirstUpdateControl first = Host.Decide();
         Assert.Equal(new[] { false, true, true }, new[] { first.IsUpdateApkVersion, first.NeedUpdateGameAB, first.NeedUpdateServerConfig });
 
+        first.RefreshServerConfig(false);
         first.RefreshAll(true);
         File.WriteAllText(Host.Local + "Config.release.txt", "config");
         FirstUpdateControl same = Host.Decide();
@@ -41,6 +42,15 @@ public class UpdateTests
         Assert.Equal("kept", File.ReadAllText(Host.Local + "Config.release.txt"));
 
         File.WriteAllText(Host.Content + "FirstDownloadConfig.assetbundle", "LauncherVersion$1.0.0.0\nGameVersion$0.5.0.1\nServerConfigVersion$2");
+        Assert.True(Host.Decide().NeedUpdateServerConfig);
+
+        // a failed download goes on with the local config, and tries again next time.
+        LoadAssets.LoadAndInstantiateGameObject(LauncherConst.UICamRoot2DPath);
+        File.Delete(Host.Content + "Config.release.assetbundle");
+        ctrl = Host.Decide();
+        RunGameServerControl(ctrl);
+        ctrl.RefreshAll(true);
+        Assert.Equal("kept", File.ReadAllText(Host.Local + "Config.release.txt"));
         Assert.True(Host.Decide().NeedUpdateServerConfig);
     }
 

@@ -39,6 +39,7 @@ namespace Civil
 
 		int _totalUpdateABCount;
 		int _finishedDownloadABCount;
+		bool _anyDownloadFailed; // a failed download keeps the old version file, so its assetbundles are updated again next time.
 		const int MaxABDownloaders = 5; // 最多使用多少个下载 assetbundle的实例(一份下载线程)来下载 assetbundle
 		const float MaxDownloadTimeout = 30f;
 
@@ -61,6 +62,11 @@ namespace Civil
 		public bool IsFinished
 		{
 			get { return _currState == ABUpdateState.Successful; }
+		}
+
+		public bool IsAnyDownloadFailed
+		{
+			get { return _anyDownloadFailed; }
 		}
 
 		public Dictionary<string, VersionControlElement> LatestABCacheDict
@@ -99,7 +105,7 @@ namespace Civil
 			_totalUpdateABCount = 0;
 			_finishedDownloadABCount = 0;
 			_allNeedUpdateABQueue = new Queue<string>();
-			_bundleVersionLocalPath = CrossPlatformAttribute.BUNDLE_FILE_URL(false) + LauncherConst.BundleVersionFile;
+			_bundleVersionLocalPath = CrossPlatformAttribute.BUNDLE_REAL_PATH(false) + LauncherConst.BundleVersionFile;
 		}
 
 		// Use this for initialization
@@ -206,6 +212,12 @@ namespace Civil
 		private void UpdateDownloadVersionFile()
 		{
 			AssetbundleDownloader abDownloader = _abDownloaderList[0];
+			if(abDownloader.IsDownloadFailed)
+			{
+				_anyDownloadFailed = true;
+				this.ChangeState(ABUpdateState.Successful);
+				return;
+			}
 			if(!abDownloader.IsDownloadOK)
 			{
 				return;
@@ -400,6 +412,7 @@ namespace Civil
 				if (ab.IsDownloadOK || ab.IsDownloadFailed) {
 					
 					_finishedDownloadABCount ++;
+					_anyDownloadFailed |= ab.IsDownloadFailed;
 					
 					if(_allNeedUpdateABQueue.Count <= 0)
 					{
@@ -427,7 +440,10 @@ namespace Civil
 			ab = _abDownloaderList[0];
 
 			// 如果下载全部的 assetbundles， 但是版本文件没有保存到本地的话， 就保存一份到本地
-			SaveVersionControlFile(_versionABBytes);
+			if(!_anyDownloadFailed)
+			{
+				SaveVersionControlFile(_versionABBytes);
+			}
 			_versionABBytes = null;
 
 			ab.Reset();

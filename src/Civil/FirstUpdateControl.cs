@@ -99,7 +99,7 @@ namespace Civil
             }
         }
 
-        // all the server's values become the local ones.
+        // the server's values become the local ones; the server config's version only once that config is saved (RefreshServerConfig).
         public void RefreshAll(bool save)
         {
             if (_serverConfig == null)
@@ -109,7 +109,10 @@ namespace Civil
 
             foreach (KeyValuePair<string, string> kvp in _serverConfig)
             {
-                _localConfig[kvp.Key] = kvp.Value;
+                if (kvp.Key != ServerConfigVersionKey)
+                {
+                    _localConfig[kvp.Key] = kvp.Value;
+                }
             }
             LauncherConst.GameVersionNo = ConfigValue(_localConfig, GameVersionKey);
             if (save)

@@ -155,9 +155,9 @@ namespace Civil
                     _gameServerCtrl = gameObject.AddComponent<GameServerControl>();
                     _gameServerCtrl.FirstUpdateCtrl = _firstUpdateCtrl;
                 }
-                else if (_curStep == LauncherStep.FinishAllSteps)
+                else if (_curStep == LauncherStep.FinishAllSteps && !_abUpdater.IsAnyDownloadFailed)
                 {
-                    _firstUpdateCtrl.RefreshAll(true); // refresh all update control information to memory.
+                    _firstUpdateCtrl.RefreshAll(true); // refresh all update control information to memory, once every assetbundle is downloaded.
                 }
 			
 		        _finishedCurStep = false;

@@ -55,6 +55,10 @@ namespace Civil
                 
                 _finished = true;
             }
+            else if (_abDownloader != null && _abDownloader.IsDownloadFailed)
+            {
+                _finished = true; // the downloader has asked the player, and going on keeps the local server config.
+            }
         }
     }
 }
