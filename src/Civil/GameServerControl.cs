@@ -1,5 +1,5 @@
 /**
- * GameMainControl: control game update action which was triggered by game server.
+ * GameServerControl: control game update action which was triggered by game server.
  *                               to simulate all there is some methods just like an server;
 **/
 

@@ -1,5 +1,5 @@
 /**
- * LanucherData: launcher data for simple management; such as assetbundle name; updater version no; constants etc.
+ * LauncherConst: launcher data for simple management; such as assetbundle name; updater version no; constants etc.
 **/
 using System;
 using UnityEngine;

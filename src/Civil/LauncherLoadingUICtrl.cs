@@ -1,5 +1,5 @@
 /**
- * LauncherLoaddingController: control update hot process on screen.
+ * LauncherLoadingUICtrl: control update hot process on screen.
 **/
 using System;
 

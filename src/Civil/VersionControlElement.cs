@@ -1,5 +1,5 @@
 /**
- * GameVersionElement: an git like component which was used to control version control.
+ * VersionControlElement: an git like component which was used to control version control.
 **/
 using System;
 
