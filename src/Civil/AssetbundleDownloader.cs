@@ -27,7 +27,7 @@ namespace Civil
 		float       _currTimeStamp;
 		float       _startTimeStamp;
 		float 		_maxTimeOut = MaxDownloadingTimeOut;
-		float       _currTimeStamp2;
+		float       _updateTimeStamp;
 		int         _tryRedownloadTime = MaxTryRedownloadTime;
 		string      _assetServerUrlRoot = LauncherConst.GameAssetServerURLRoot;
 
@@ -84,7 +84,7 @@ namespace Civil
 			_currState = DownloadState.None;
 			_startTimeStamp = 0f;
 			_currTimeStamp = 0f;
-			_currTimeStamp2 = 0f;
+			_updateTimeStamp = 0f;
 			_tryRedownloadTime = MaxTryRedownloadTime;
 			_abContent = null;
 			if (null != _downloaderCoroutine)	
@@ -142,7 +142,7 @@ namespace Civil
 				Debug.Log("  ----> download assetbundle from " + _downloadUrl + ".");
 				_startTimeStamp = Time.realtimeSinceStartup;
 				_currTimeStamp = _startTimeStamp;
-				_currTimeStamp2 = _startTimeStamp;
+				_updateTimeStamp = _startTimeStamp;
 				if (null != _downloaderCoroutine)	
 				{
 					StopCoroutine (_downloaderCoroutine);
@@ -169,8 +169,8 @@ namespace Civil
 
 		private void UpdateDownloading()
 		{
-			_currTimeStamp2 = Time.realtimeSinceStartup;
-			if (_currTimeStamp2 - _startTimeStamp > _maxTimeOut + 0.5f)
+			_updateTimeStamp = Time.realtimeSinceStartup;
+			if (_updateTimeStamp - _startTimeStamp > _maxTimeOut + 0.5f)
 			{
 				_tryRedownloadTime -= 1;
 				// double expand the timeout interval.
@@ -189,7 +189,7 @@ namespace Civil
 				{
 					_currState = DownloadState.ReadyToDownload;
 					Debug.LogWarning(string.Format(" UpdateDownloading: download assetbundle : {0} failed! and try again. used time {1} sec, left try {2}  times.", 
-					                             _downloadUrl, (_currTimeStamp2 - _startTimeStamp), _tryRedownloadTime));
+					                             _downloadUrl, (_updateTimeStamp - _startTimeStamp), _tryRedownloadTime));
 				}
 			}
 		}
@@ -336,7 +336,7 @@ namespace Civil
 		{
 			HttpWebRequest webRequest = null;
 			Stream         oStream = null;
-			WebResponse    resopnse = null;
+			WebResponse    response = null;
 			int length = 0;
 
 			while(true)
@@ -344,9 +344,9 @@ namespace Civil
 				try
 				{
 					webRequest = (HttpWebRequest)WebRequest.Create(_downloadUrl);
-					resopnse = webRequest.GetResponse();
-					oStream = resopnse.GetResponseStream();
-					length = (int)resopnse.ContentLength;
+					response = webRequest.GetResponse();
+					oStream = response.GetResponseStream();
+					length = (int)response.ContentLength;
 					_currState = DownloadState.Success;
 				}
 					catch(WebException ex)
@@ -390,7 +390,7 @@ namespace Civil
 			if(_currState == DownloadState.Success)
 			{
 				byte[] data = new byte[length];  
-				ReadDataFormStream(oStream, data);
+				ReadDataFromStream(oStream, data);
 				oStream.Close(); oStream = null;
 
 				if(_saveMode == ABSaveMode.ToFile)
@@ -431,9 +431,9 @@ namespace Civil
 				oStream.Close(); oStream = null;
 			}
 
-			if(null != resopnse) {
-				resopnse.Close();
-				resopnse = null;
+			if(null != response) {
+				response.Close();
+				response = null;
 			}
 			if(null != webRequest) {
 				webRequest = null;
@@ -452,7 +452,7 @@ namespace Civil
 		}
 
 		//tool log read data step by step from file stream    
-		private void ReadDataFormStream(Stream stream, byte[] data)  
+		private void ReadDataFromStream(Stream stream, byte[] data)  
 		{  
 			int alreadyReadLength = 0;  
 			int totalLength = data.Length;  

@@ -48,7 +48,7 @@ namespace Civil
 
 		AssetBundle    _versionAB;
 		byte[]         _versionABBytes; // version AB 保存到本地的内容, 用于持久化
-		Dictionary<string, VersionControlElement> _latestABCacheID;
+		Dictionary<string, VersionControlElement> _latestABCacheDict;
 		string         _bundleVersionLocalPath;
 		string         _assetServerUrlRoot = LauncherConst.GameAssetServerURLRoot;
 		string         _configUrlBase = LauncherConst.GameAssetServerURLRoot;
@@ -71,7 +71,7 @@ namespace Civil
 
 		public Dictionary<string, VersionControlElement> LatestABCacheDict
 		{
-			get { return _latestABCacheID; }
+			get { return _latestABCacheDict; }
 		}
 
 		public FirstUpdateControl FirstUpdateCtrl
@@ -101,7 +101,7 @@ namespace Civil
 			_abDownloaderList.Clear();
 			Debug.Log("-------------Game Asset Server Url is ---------------" + _assetServerUrlRoot);
 
-			_latestABCacheID = new Dictionary<string, VersionControlElement>();
+			_latestABCacheDict = new Dictionary<string, VersionControlElement>();
 			_totalUpdateABCount = 0;
 			_finishedDownloadABCount = 0;
 			_allNeedUpdateABQueue = new Queue<string>();
@@ -189,10 +189,10 @@ namespace Civil
 		// download all avaliable assets version informations.
 		private void DownloadVersionFile()
 		{
-			AssetbundleDownloader ab = _abUpdateRootGo.AddComponent<AssetbundleDownloader>();
+			AssetbundleDownloader abDownloader = _abUpdateRootGo.AddComponent<AssetbundleDownloader>();
 			Debug.Log(" UpdateVersionFile: download  from " + _assetServerUrlRoot + LauncherConst.BundleVersionFile);
-			ab.SetDownloadParams(LauncherConst.VersionFile, ABSaveMode.InMemory, true, 5f, null);
-			_abDownloaderList.Add(ab);
+			abDownloader.SetDownloadParams(LauncherConst.VersionFile, ABSaveMode.InMemory, true, 5f, null);
+			_abDownloaderList.Add(abDownloader);
 		}
 
 		// 保存一些需要保存在本地的文件，目前只有 VersionControl.conf 文件
@@ -234,7 +234,7 @@ namespace Civil
 		private IEnumerator CalcNeedUpdateAssets()
 		{
 			// 1. parse remote VersionControl.conf ---> Dictionary
-			this.ParseVersionFile(_versionAB, ref _latestABCacheID);
+			this.ParseVersionFile(_versionAB, ref _latestABCacheDict);
 			Debug.Log(" CalcNeedUpdateAssets: unload " + _versionAB.name + " with Unload(true)");
 			_versionAB.Unload(true);
 			_versionAB = null;
@@ -280,7 +280,7 @@ namespace Civil
 					www.Dispose();
 					www = null;
 
-					foreach(KeyValuePair<string, VersionControlElement> kvp in _latestABCacheID)
+					foreach(KeyValuePair<string, VersionControlElement> kvp in _latestABCacheDict)
 					{
 						if(!localBundle.ContainsKey(kvp.Key))
 						{
@@ -313,14 +313,14 @@ namespace Civil
 			{
 				Debug.LogWarning(" CalcNeedUpdateAssets: doesnt exist " + localVersionPath
 				          +", so need update all assetbundles from game asset server.");
-				foreach(KeyValuePair<string, VersionControlElement> kvp in _latestABCacheID)
+				foreach(KeyValuePair<string, VersionControlElement> kvp in _latestABCacheDict)
 				{
 					kvp.Value.IsNeedUpdate = true;
 					Debug.LogWarning(" -----> CalcNeedUpdateAssets: add all ab to update list, now add [" + kvp.Value.ExportRelativePath
 				              + "], [" + kvp.Value.TimeStamp
 				              + "]. ");
 				}
-				Debug.Log(" -----> CalcNeedUpdateAssets: add total[" + _latestABCacheID.Count +"] to update list. ");
+				Debug.Log(" -----> CalcNeedUpdateAssets: add total[" + _latestABCacheDict.Count +"] to update list. ");
 				this.ChangeState(ABUpdateState.UpdateAB);
 			}
 		}
@@ -353,7 +353,7 @@ namespace Civil
 		private void InitABDownloader()
 		{
 			AssetbundleDownloader downloader = null;
-			foreach(KeyValuePair<string, VersionControlElement> kvp in _latestABCacheID)
+			foreach(KeyValuePair<string, VersionControlElement> kvp in _latestABCacheDict)
 			{
 				if(kvp.Value.IsNeedUpdate)
 				{
@@ -405,28 +405,28 @@ namespace Civil
 		// 总的下载进度计算. 一旦完成强行将 MaxABDownloaders 个 downloader 也销毁掉
 		private void UpdateABProcess()
 		{
-			AssetbundleDownloader ab = null;
+			AssetbundleDownloader abDownloader = null;
 			int len = _abDownloaderList.Count;
 			for (int i = len - 1; i > 0; i--) {
-				ab = _abDownloaderList[i];
-				if (ab.IsDownloadOK || ab.IsDownloadFailed) {
+				abDownloader = _abDownloaderList[i];
+				if (abDownloader.IsDownloadOK || abDownloader.IsDownloadFailed) {
 					
 					_finishedDownloadABCount ++;
-					_anyDownloadFailed |= ab.IsDownloadFailed;
+					_anyDownloadFailed |= abDownloader.IsDownloadFailed;
 					
 					if(_allNeedUpdateABQueue.Count <= 0)
 					{
 						// will only one downdloader.
-						_abDownloaderList.Remove(ab);
-						GameObject.Destroy(ab);
+						_abDownloaderList.Remove(abDownloader);
+						GameObject.Destroy(abDownloader);
 					}
 					else
 					{
-						ab.Reset();
+						abDownloader.Reset();
 						// took one from queue.
 						string key = _allNeedUpdateABQueue.Dequeue();
-						ab.SetDownloadParams(_latestABCacheID[key].ExportRelativePath, ABSaveMode.ToFile, true,
-						                     MaxDownloadTimeout);
+						abDownloader.SetDownloadParams(_latestABCacheDict[key].ExportRelativePath, ABSaveMode.ToFile, true,
+						                               MaxDownloadTimeout);
 					}
 				}
 			}
@@ -437,7 +437,7 @@ namespace Civil
 				return;
 			}
 
-			ab = _abDownloaderList[0];
+			abDownloader = _abDownloaderList[0];
 
 			// 如果下载全部的 assetbundles， 但是版本文件没有保存到本地的话， 就保存一份到本地
 			if(!_anyDownloadFailed)
@@ -446,8 +446,8 @@ namespace Civil
 			}
 			_versionABBytes = null;
 
-			ab.Reset();
-			// destroy ab, maybe the content is using by other objects.
+			abDownloader.Reset();
+			// destroy abDownloader, maybe the content is using by other objects.
 			GameObject.Destroy(_abDownloaderList[0]);
 			_abDownloaderList.Clear();
 

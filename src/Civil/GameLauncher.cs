@@ -18,7 +18,7 @@ namespace Civil
 		// CSharp assembly and lua assetbundle Loader.
 		private GameObject _gameScriptGo = null;
 		private float _curLoadingRatio = 0.0f;
-		private float _curLoadingRatio_0 = 0.0f;
+		private float _stepStartLoadingRatio = 0.0f;
 		
 		// game updater components.
 		private CSharpLoader 				_csharpLoader = null;
@@ -36,7 +36,7 @@ namespace Civil
 
 	        _curStep  = LauncherStep.None;
 	        _curLoadingRatio = 0.0f;
-	        _curLoadingRatio_0 = 0.0f;
+	        _stepStartLoadingRatio = 0.0f;
 		}
 		
 		// Use this for initialization
@@ -161,7 +161,7 @@ namespace Civil
                 }
 			
 		        _finishedCurStep = false;
-                _curLoadingRatio_0 = _curLoadingRatio;
+                _stepStartLoadingRatio = _curLoadingRatio;
 
 		        Debug.Log(" GameLauncher: now go to next step: " + _curStep + ".");
 		    }
@@ -272,7 +272,7 @@ namespace Civil
 				}
 				else
 				{
-				    if (Mathf.Abs(_curLoadingRatio - _curLoadingRatio_0) < 0.10f)
+				    if (Mathf.Abs(_curLoadingRatio - _stepStartLoadingRatio) < 0.10f)
 				    {
 				        _curLoadingRatio += 0.002f;
 			            SetLauncherLoadingProgressRatio(_curLoadingRatio);
@@ -300,7 +300,7 @@ namespace Civil
 		            float ratio = 0.0f;
 		            if (_abUpdater.AssetbundleUpdateRatio(out ratio))
 		            {
-		                _curLoadingRatio = _curLoadingRatio_0 + ratio * (0.60f);
+		                _curLoadingRatio = _stepStartLoadingRatio + ratio * (0.60f);
 			            SetLauncherLoadingProgressRatio(_curLoadingRatio);
 		            }
 		        }

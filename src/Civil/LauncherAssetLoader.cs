@@ -33,16 +33,16 @@ namespace Civil
 
                 for (int index = 0; index < itemData.Count; index++)
                 {
-                    LitJson.JsonData itemData2 = itemData[index];
-                    string key = itemData2["id"].ToString();
+                    LitJson.JsonData entry = itemData[index];
+                    string key = entry["id"].ToString();
                     int iKey = 0;
 
                     if (int.TryParse(key, out iKey))
                     {
                         string[] items = new string[_totalLanguage];
-                        items[0] = itemData2["sc"].ToString();
-                        items[1] = itemData2["tc"].ToString();
-                        items[2] = itemData2["korean"].ToString();
+                        items[0] = entry["sc"].ToString();
+                        items[1] = entry["tc"].ToString();
+                        items[2] = entry["korean"].ToString();
                         _launcherTextDict.Add(iKey, items);
                     }
                     else
