@@ -233,9 +233,6 @@ namespace Civil
 					break;
 				}
 
-				// on process data!
-				float temp = _abWWW.progress;
-
 				if(_currTimeStamp - _startTimeStamp > _maxTimeOut)
 				{
 					_tryRedownloadTime -= 1;
@@ -395,7 +392,7 @@ namespace Civil
 
 				if(_saveMode == ABSaveMode.ToFile)
 				{
-					string filePath = CrossPlatformAttribute.BUNDLE_REAL_PATH(false) + _abName + ".assetbundle";
+					string filePath = CrossPlatformAttribute.BUNDLE_REAL_PATH(false) + _abName + LauncherConst.AssetbundlePostfix;
 					if(!IsUnderBundleRoot(filePath))
 					{
 						_currState = DownloadState.Failed;

@@ -476,7 +476,7 @@ namespace Civil
 				return false;
 			}
 
-			ratio = (float)_finishedDownloadABCount / (float)_totalUpdateABCount;
+			ratio = (float)_finishedDownloadABCount / _totalUpdateABCount;
 			return true;
 		}
 	}// class

@@ -179,7 +179,7 @@ namespace Civil
 		
 		private bool IsFinishedLauncher()
 		{
-			return (_curStep > LauncherStep.FinishAllSteps) ? true : false;
+			return _curStep > LauncherStep.FinishAllSteps;
 		}
 		
 		// after launcher process, we will go into the game.
@@ -193,8 +193,7 @@ namespace Civil
 		{
 			// init launcher UI.
 			_UIRoot2DGo = LoadAssets.LoadAndInstantiateGameObject(LauncherConst.UICamRoot2DPath);
-			UnityEngine.Object component_0 = LoadAssets.CreatePanelAndMountToUICam(_UIRoot2DGo, LauncherConst.LauncherLoadingPanelPath, "LauncherLoadingUICtrl");
-		    _launcherLoadingCtrl = component_0 as LauncherLoadingUICtrl ;
+			_launcherLoadingCtrl = LoadAssets.CreatePanelAndMountToUICam(_UIRoot2DGo, LauncherConst.LauncherLoadingPanelPath, "LauncherLoadingUICtrl") as LauncherLoadingUICtrl;
 		    if (_launcherLoadingCtrl != null)
 		    {
 		        _launcherPanelGo = _launcherLoadingCtrl.gameObject;
@@ -300,7 +299,7 @@ namespace Civil
 		            float ratio = 0.0f;
 		            if (_abUpdater.AssetbundleUpdateRatio(out ratio))
 		            {
-		                _curLoadingRatio = _stepStartLoadingRatio + ratio * (0.60f);
+		                _curLoadingRatio = _stepStartLoadingRatio + ratio * 0.60f;
 			            SetLauncherLoadingProgressRatio(_curLoadingRatio);
 		            }
 		        }

@@ -32,9 +32,9 @@ namespace Pal
             // Integer halving: FrameLength 4 gives 2 growing and 2 shrinking frames, and 1.0 to
             // 1.1 steps 0.05 per frame. Below 2, nothing is scaled.
             int frameLength = FrameLength / 2;
-            float xVariable = (MaxSize.x - MinSize.x)*1.0f / frameLength;
-            float yVariable = (MaxSize.y - MinSize.y)*1.0f / frameLength;
-            float zVariable = (MaxSize.z - MinSize.z)*1.0f / frameLength;
+            float xVariable = (MaxSize.x - MinSize.x) / frameLength;
+            float yVariable = (MaxSize.y - MinSize.y) / frameLength;
+            float zVariable = (MaxSize.z - MinSize.z) / frameLength;
 
             float alphaVariable = 0.0f;
 

@@ -5,7 +5,7 @@ namespace Pal
 {
     public class UISlideAnimation : MonoBehaviour
     {
-        public UISlideAnimation.PlayCondition PlayType = PlayCondition.OnlyForWindow;
+        public PlayCondition PlayType = PlayCondition.OnlyForWindow;
 
         public Direction SlideDirection;
 
@@ -27,16 +27,16 @@ namespace Pal
         public bool isShowingAnim = false;
 
         [HideInInspector]
-        public UISlideAnimation.ShowAnimOperation OpenBeforeOpt;
+        public ShowAnimOperation OpenBeforeOpt;
 
         [HideInInspector]
-        public UISlideAnimation.ShowAnimOperation OpenAfterOpt;
+        public ShowAnimOperation OpenAfterOpt;
 
         [HideInInspector]
-        public UISlideAnimation.ShowAnimOperation CloseBeforeOpt;
+        public ShowAnimOperation CloseBeforeOpt;
 
         [HideInInspector]
-        public UISlideAnimation.ShowAnimOperation CloseAfterOpt;
+        public ShowAnimOperation CloseAfterOpt;
 
         public enum Direction
         {
